@@ -52,7 +52,7 @@ namespace ReelInfoParser
                         var filesToRename = dir.GetFiles().Where(ff => ff.Name.StartsWith(oldName + "."));
                         foreach (var fileToRename in filesToRename)
                         {
-                            fileToRename.MoveTo(fileToRename.FullName.Replace(oldName, newBaseName));
+                            fileToRename.MoveTo(dir.FullName + @"\" + newBaseName + fileToRename.Name.Substring(oldName.Length));
                         }
                     }
 
