@@ -161,9 +161,9 @@ namespace ReelInfoParser.Models
 
                         case "X":
                             // Stream content (decimal), component type, a three-letter language
-                            // code, then only the first word of the description. The tag stays "",
-                            // which the .eit writer pads to "00".
-                            var Xregex = new Regex(@"X (\d+) (\w+) (\w{3}) (\w+).*$");
+                            // code, then the description, which takes the rest of the line. The
+                            // tag stays "", which the .eit writer pads to "00".
+                            var Xregex = new Regex(@"X (\d+) (\w+) (\w{3}) (.*)$");
                             var Xmatch = Xregex.Match(line);
                             if (Xmatch.Success)
                             {
