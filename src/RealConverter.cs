@@ -124,7 +124,7 @@ namespace ReelInfoParser
             // The description is cut into chunks of at most 248 characters. There are at most 16
             // chunks, because the chunk number and the last number share one byte. Example: 600
             // characters give chunks of 248, 248 and 104.
-            var loops = (info.Description.Length + 247) / 248;
+            var loops = (prepareTheDescription.Length + 247) / 248;
             if (loops > 16) loops = 16;
             for (var i = 0; i < loops; i++)
             {
