@@ -11,9 +11,9 @@ namespace ManyConsole
     /// </summary>
     public abstract class ConsoleCommand
     {
-        public string Command { get; private set; }
-        public string OneLineDescription { get; private set; }
-        public string LongDescription { get; private set; }
+        internal string Command { get; private set; }
+        internal string OneLineDescription { get; private set; }
+        internal string LongDescription { get; private set; }
 
         internal OptionSet Options { get; } = new OptionSet();
 
