@@ -44,6 +44,10 @@ namespace ReelInfoParser
                     //rename all files
                     var newBaseName = SafeFileName(info.CreationDate.ToString("yyyyMMdd HHmm") + " - " + info.Channel + " - " + info.Title);
                     var oldName = Path.GetFileNameWithoutExtension(file.Name);
+                    // Parts of one recording (00001.ts, 00002.ts) share the info.txt, so each keeps its
+                    // own name behind the new one, once.
+                    if (mediafiles.Count() > 1)
+                        newBaseName = oldName.StartsWith(newBaseName + " - ") ? oldName : newBaseName + " - " + oldName;
                     if (newBaseName != oldName)
                     {
                         // Takes every file named with the old base name plus a dot, including the

@@ -82,6 +82,19 @@ namespace ReelInfoParser.Tests
         }
 
         [Fact]
+        public void PartsOfOneRecordingGetOneNameEachAndKeepItOnAnotherRun()
+        {
+            var dir = Recording("parts", "00001.ts", Info());
+            File.WriteAllText(Path.Combine(dir, "00002.ts"), "ts");
+
+            Assert.Equal(0, Run("Convert", "-d", dir, "-s", services));
+            Assert.Equal(0, Run("Convert", "-d", dir, "-s", services));
+
+            Assert.Equal(new[] { NewName + " - 00001.eit", NewName + " - 00001.ts", NewName + " - 00001.ts.meta", NewName + " - 00001.txt",
+                NewName + " - 00002.eit", NewName + " - 00002.ts", NewName + " - 00002.ts.meta", NewName + " - 00002.txt", "info.txt" }, Names(dir));
+        }
+
+        [Fact]
         public void ConvertsTheSubfoldersOnlyWithRecursive()
         {
             var top = Recording("top", "00001.ts", Info());
