@@ -101,7 +101,7 @@ namespace ReelInfoParser.Models
                 FileEncoding = sr.CurrentEncoding;
                 while (sr.ReadLine() is string line)
                 {
-                    switch (line.Substring(0, 1))
+                    switch (line.Substring(0, Math.Min(1, line.Length)))
                     {
                         case "C":
                             // Four dash-joined tokens come before the channel name, which takes
