@@ -168,7 +168,8 @@ namespace ReelInfoParser
             eittext.Append(Convert.ToString(eit2.Length / 2, 2).PadLeft(12, '0'));
             eitHex.Append(Convert.ToInt32(eittext.ToString(), 2).ToString("X4"));
             eitHex.Append(eit2.ToString());
-            ByteArrayToFile(path, StringToByteArray(eitHex.ToString()));
+            if (!ByteArrayToFile(path, StringToByteArray(eitHex.ToString())))
+                throw new Exception("Could not write " + path);
             Console.WriteLine("\tcreated .eit file " + Path.GetFileName(path));
         }
 
