@@ -40,7 +40,7 @@ namespace ReelInfoParser
             
             try
             {
-                RealConverter.Scan4FilesAsync(DirToScan, ScanRecursive, ServicesFile);
+                RealConverter.Scan4Files(DirToScan, ScanRecursive, ServicesFile);
                 return Success;
             }
             catch (Exception e)

@@ -10,7 +10,7 @@ namespace ReelInfoParser
         /// Handles this folder, then each subfolder depth-first if recursive, and returns only when
         /// the whole tree is done. Throws if the folder or the services file is missing.
         /// </summary>
-        public static void Scan4FilesAsync(string path, bool recursive, string services)
+        public static void Scan4Files(string path, bool recursive, string services)
         {
             if (!Directory.Exists(path))
             {
@@ -72,7 +72,7 @@ namespace ReelInfoParser
 
                 foreach (var d in dirs)
                 {
-                    Scan4FilesAsync(d.FullName, recursive, services);
+                    Scan4Files(d.FullName, recursive, services);
                 }
             }
 
