@@ -111,7 +111,7 @@ namespace ReelInfoParser.Models
                             var match = regex.Match(line);
                             if (match.Success)
                             {
-                                this.Channel = match.Groups[1].Value.ToString();
+                                this.Channel = match.Groups[1].Value;
                             }
                             break;
 
